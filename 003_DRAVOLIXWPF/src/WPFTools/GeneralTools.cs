@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.IO;
 using System.Drawing;
-using DRAVOLIX.ImageHandling.ProExtensions;
 using DRAVOLIX.ImageHandling;
 using System.Drawing.Imaging;
 using System.Windows;
