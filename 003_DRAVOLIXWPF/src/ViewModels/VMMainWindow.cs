@@ -9,7 +9,7 @@ using DRAVOLIX.Formats;
 using DRAVOLIX.Formats.Base;
 using DRAVOLIX.ImageHandling;
 using DRAVOLIX.WPF.ViewModels.Base;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 namespace DRAVOLIX.WPF.ViewModels
 {
