@@ -121,9 +121,10 @@ namespace DRAVOLIX.ImageHandling
 				enc.Frames.Add(BitmapFrame.Create((BitmapSource)imageSource));
 				enc.Save(outStream);
 				outStream.Flush();
-				// Bitmap may read the stream lazily, so disposing it here could leave the returned
-				// Bitmap unusable.
-				bitmap = new System.Drawing.Bitmap(outStream);
+				// Bitmap may read the stream lazily, so the returned Bitmap is a copy that does not
+				// depend on the stream disposed here.
+				using (var streamBitmap = new System.Drawing.Bitmap(outStream))
+					bitmap = new System.Drawing.Bitmap(streamBitmap);
 			}
 			return bitmap;
 		}
