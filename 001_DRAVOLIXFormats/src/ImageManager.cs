@@ -34,8 +34,7 @@ namespace DRAVOLIX.Formats
         public override void SetBitmap(Bitmap original)
         {
             // Copying the input leaves the caller's bitmap untouched and free to dispose.
-            Bitmap newBitmap = new Bitmap(original);
-
+            using (Bitmap newBitmap = new Bitmap(original))
             using (MemoryStream ms = new MemoryStream())
             {
                 newBitmap.Save(ms, _imageFormat);
@@ -73,9 +72,8 @@ namespace DRAVOLIX.Formats
 
             _imageFormat = GetFormat(original);
 
-            // Casting truncates; an image under 10 pixels wide or high gives a zero dimension
-            // here.
-            Bitmap resultBitmap = new Bitmap(original, new Size((int)(original.Width * PreviewScale), (int)(original.Height * PreviewScale)));
+            // Casting truncates; a side that would come out at zero pixels is kept at one.
+            Bitmap resultBitmap = new Bitmap(original, new Size(Math.Max(1, (int)(original.Width * PreviewScale)), Math.Max(1, (int)(original.Height * PreviewScale))));
 
             original.Dispose();
 
@@ -91,7 +89,7 @@ namespace DRAVOLIX.Formats
 
             _imageFormat = GetFormat(original);
 
-            Bitmap resultBitmap = new Bitmap(original, new Size((int)(original.Width * BigPreviewScale), (int)(original.Height * BigPreviewScale)));
+            Bitmap resultBitmap = new Bitmap(original, new Size(Math.Max(1, (int)(original.Width * BigPreviewScale)), Math.Max(1, (int)(original.Height * BigPreviewScale))));
 
             original.Dispose();
 
