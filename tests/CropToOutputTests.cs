@@ -63,12 +63,14 @@ namespace DRAVOLIX.Tests
         }
 
         [Fact]
-        public void UniqueNameGivesUpAfterMaxAttempts()
+        public void UniqueNameIgnoresLetterCaseAndGivesUpAfterMaxAttempts()
         {
             string folder = Pictures.NewFolder();
             File.WriteAllText(Path.Combine(folder, "photo.png"), "taken");
             File.WriteAllText(Path.Combine(folder, "photo (1).png"), "taken");
 
+            // On Windows "PHOTO.png" is the same file as "photo.png".
+            Assert.Equal(Path.Combine(folder, "PHOTO (2).png"), GeneralTools.CreateFileWithUniqueName(folder, "PHOTO.png"));
             Assert.Throws<Exception>(() => GeneralTools.CreateFileWithUniqueName(folder, "photo.png", 2));
         }
 

@@ -65,8 +65,8 @@ namespace DRAVOLIX.WPF.ViewModels
             get { return _mainImage; }
             set
             {
-                // The image that was shown before is disposed as soon as it is replaced.
-                if (_mainImage != null)
+                // The image that was shown before is disposed as soon as another one replaces it.
+                if (_mainImage != null && _mainImage != value)
                 {
                     _mainImage.Dispose();
                 }
@@ -121,7 +121,7 @@ namespace DRAVOLIX.WPF.ViewModels
                 RaisePropertyChanged(() => ApplyCropToAll);
                 // Only checking the option copies the crop; unchecking it leaves the margins
                 // already copied in place.
-                if (value)
+                if (value && MainImage != null)
                 {
                     ApplyCropToAllPictures();
                 }
@@ -436,10 +436,11 @@ namespace DRAVOLIX.WPF.ViewModels
 
             IsBusy = true;
             ViewEnabled = false;
-            CropNumberOfFiles = ImageList.Count;
+            CropNumberOfFiles = ImageList.Count(x => x.Unsaved == true);
             CropCurrentFileNumber = 0;
             CropShowProgress = true;
 
+            int failed = 0;
             var t = new System.Threading.Tasks.TaskFactory();
             t.StartNew(() =>
             {
@@ -485,6 +486,7 @@ namespace DRAVOLIX.WPF.ViewModels
                     {
                         // WriteAllText replaces the log file each time, so only the last failed
                         // image's error is kept; the loop goes on with the next image.
+                        failed++;
                         string errorText = WPFTools.GeneralTools.GetNestedExepction(ex);
                         string filepath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "cropper_log.txt");
                         File.WriteAllText(filepath, errorText);
@@ -497,7 +499,10 @@ namespace DRAVOLIX.WPF.ViewModels
                 CropShowProgress = false;
                 IsBusy = false;
                 ViewEnabled = true;
-                System.Windows.MessageBox.Show("All files have been saved!", "Save to output path", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                if (failed == 0)
+                    System.Windows.MessageBox.Show("All files have been saved!", "Save to output path", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
+                else
+                    System.Windows.MessageBox.Show(failed + " file(s) could not be saved, see cropper_log.txt in the documents folder.", "Save to output path", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
             });
         }
 
@@ -516,7 +521,8 @@ namespace DRAVOLIX.WPF.ViewModels
 
         public bool ActionCanPreviewCrop()
         {
-            return true;
+            // Leaving preview mode is always possible; entering it needs a main image to crop.
+            return IsPreviewMode || MainImage != null;
         }
 
         private void ApplyPreviewToMain()

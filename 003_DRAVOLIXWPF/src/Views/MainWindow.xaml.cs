@@ -240,6 +240,8 @@ namespace DRAVOLIX.WPF.Views
             {
                 moving = true;
                 mouseDownMovePos = e.GetPosition(image);
+                // As on the image, capture keeps the drag going when the pointer leaves the box.
+                selectionBox.CaptureMouse();
             }
         }
 
@@ -248,6 +250,7 @@ namespace DRAVOLIX.WPF.Views
             if (moving)
             {
                 moving = false;
+                selectionBox.ReleaseMouseCapture();
                 // The moved position is stored as margins only when the button is released.
                 SetMargin();
             }
@@ -262,14 +265,15 @@ namespace DRAVOLIX.WPF.Views
 
             positioString.Text = string.Format("{0:N0} - {1:N0}", (int)(currentPos.X * widthCorrect), (int)(currentPos.Y * heightCorrect));
 
-            if ((e.LeftButton == MouseButtonState.Pressed) && (e.RightButton != MouseButtonState.Pressed))
+            if (moving && (e.LeftButton == MouseButtonState.Pressed) && (e.RightButton != MouseButtonState.Pressed))
             {
                 // The offset is measured from the previous move event, and the reference point is
-                // reset afterwards, so each event adds only the new movement.
+                // reset afterwards, so each event adds only the new movement. The box stays inside
+                // the image.
                 double deltaX = currentPos.X - mouseDownMovePos.X;
                 double deltaY = currentPos.Y - mouseDownMovePos.Y;
-                Canvas.SetLeft(selectionBox, Canvas.GetLeft(selectionBox) + deltaX);
-                Canvas.SetTop(selectionBox, Canvas.GetTop(selectionBox) + deltaY);
+                Canvas.SetLeft(selectionBox, Math.Max(0, Math.Min(image.ActualWidth - selectionBox.Width, Canvas.GetLeft(selectionBox) + deltaX)));
+                Canvas.SetTop(selectionBox, Math.Max(0, Math.Min(image.ActualHeight - selectionBox.Height, Canvas.GetTop(selectionBox) + deltaY)));
                 mouseDownMovePos = currentPos;
             }
         }

@@ -56,10 +56,10 @@ namespace DRAVOLIX.WPF.WPFTools
             string name = Path.GetFileNameWithoutExtension(fileName);
             string extension = Path.GetExtension(fileName);
 
-            // The folder is listed once, and candidates are checked against this snapshot.
-            // GetFiles prefixes entries with folder as given, the same form Path.Combine builds
-            // below. Throws if the folder does not exist.
-            HashSet<string> cache = new HashSet<string>(Directory.GetFiles(folder));
+            // The folder is listed once, and candidates are checked against this snapshot,
+            // ignoring case as Windows file names do. GetFiles prefixes entries with folder as
+            // given, the same form Path.Combine builds below. Throws if the folder does not exist.
+            HashSet<string> cache = new HashSet<string>(Directory.GetFiles(folder), StringComparer.OrdinalIgnoreCase);
 
             string result;
 
