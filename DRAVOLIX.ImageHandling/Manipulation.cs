@@ -15,7 +15,7 @@ namespace DRAVOLIX.ImageHandling
 		[DllImport("gdi32.dll")]
 		public static extern bool DeleteObject(IntPtr hObject);		
 
-		public static Bitmap GryScale(this Bitmap bitmap)
+		public static Bitmap Grayscale(this Bitmap bitmap)
 		{
 			var filter = new AForge.Imaging.Filters.Grayscale(0.2125, 0.7154, 0.0721);
 			Bitmap newImage = filter.Apply(bitmap);

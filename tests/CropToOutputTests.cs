@@ -29,7 +29,7 @@ namespace DRAVOLIX.Tests
             Bitmap bmp = manager.GetBitmap();
             Rectangle rec = GeneralTools.ConvertMargintoRectangle(margin, new Size(bmp.Width, bmp.Height));
             bmp = Manipulation.Crop(bmp, rec);
-            bmp = Manipulation.GryScale(bmp);
+            bmp = Manipulation.Grayscale(bmp);
             bmp = Manipulation.AutoLevel(bmp);
             string fn = GeneralTools.CreateFileWithUniqueName(outputPath, Path.GetFileName(sourcePath), 1024);
             manager.SetBitmap(bmp);
@@ -79,7 +79,7 @@ namespace DRAVOLIX.Tests
         {
             var error = new Exception("could not save", new IOException("disk full"));
 
-            string text = GeneralTools.GetNestedExepction(error);
+            string text = GeneralTools.GetNestedException(error);
 
             int outer = text.IndexOf("Error: could not save");
             int inner = text.IndexOf("Error: disk full");

@@ -39,7 +39,7 @@ namespace DRAVOLIX.WPF.ViewModels
                         image = Manipulation.AutoLevel(image);
 
                     if (FilterBlackAndWhite)
-                        image = Manipulation.GryScale(image);
+                        image = Manipulation.Grayscale(image);
 
                     _image = Manipulation.GetImageSource(image);
                 }

@@ -18,16 +18,16 @@ namespace DRAVOLIX.WPF.ViewModels
         //=======================================
         // Colección de Istancias
         //=======================================
-        private List<Object> _intanceList = new List<object>();
+        private List<Object> _instanceList = new List<object>();
         private List<Object> InstanceList 
         {
             get 
             {
-                return _singleton._intanceList; 
+                return _singleton._instanceList; 
             }
             set 
             {
-                _singleton._intanceList = value;
+                _singleton._instanceList = value;
             }
         }
 
@@ -41,7 +41,7 @@ namespace DRAVOLIX.WPF.ViewModels
             // new, uncached instance. T needs a public parameterless constructor.
             if (ViewModelBase.IsInDesignModeStatic || reuseInstance)
             {
-                foreach (var resource in _singleton._intanceList)
+                foreach (var resource in _singleton._instanceList)
                 {
                     // "is T" also matches subclasses, so a cached derived instance satisfies a
                     // request for its base type.
@@ -54,7 +54,7 @@ namespace DRAVOLIX.WPF.ViewModels
 
             if (ViewModelBase.IsInDesignModeStatic || reuseInstance)
             {
-                _singleton._intanceList.Add(result);
+                _singleton._instanceList.Add(result);
             }
 
             return result;

@@ -460,7 +460,7 @@ namespace DRAVOLIX.WPF.ViewModels
                         bmp = Manipulation.Crop(bmp, rec);
                         // Filters run after the crop, so grayscale and auto-level only see the
                         // kept area.
-                        if (img.FilterBlackAndWhite) bmp = Manipulation.GryScale(bmp);
+                        if (img.FilterBlackAndWhite) bmp = Manipulation.Grayscale(bmp);
                         if (img.FilterAutoBalance) bmp = Manipulation.AutoLevel(bmp);
                         var fn = WPFTools.GeneralTools.CreateFileWithUniqueName(OutputPath, img.FileName, 1024);
                         // The cropped bitmap must be handed to the manager before SaveAs, because
@@ -487,7 +487,7 @@ namespace DRAVOLIX.WPF.ViewModels
                         // WriteAllText replaces the log file each time, so only the last failed
                         // image's error is kept; the loop goes on with the next image.
                         failed++;
-                        string errorText = WPFTools.GeneralTools.GetNestedExepction(ex);
+                        string errorText = WPFTools.GeneralTools.GetNestedException(ex);
                         string filepath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "cropper_log.txt");
                         File.WriteAllText(filepath, errorText);
                     }
@@ -589,9 +589,9 @@ namespace DRAVOLIX.WPF.ViewModels
         {
             // The filter is applied to both the main image and its preview thumbnail so the list
             // and the main view match.
-            Bitmap bmp = Manipulation.GryScale(Manipulation.GetBitmap(MainImage.Image));
+            Bitmap bmp = Manipulation.Grayscale(Manipulation.GetBitmap(MainImage.Image));
             MainImage.Image = Manipulation.GetImageSource(bmp);
-            bmp = Manipulation.GryScale(Manipulation.GetBitmap(MainImage.PreviewImage));
+            bmp = Manipulation.Grayscale(Manipulation.GetBitmap(MainImage.PreviewImage));
             MainImage.PreviewImage = Manipulation.GetImageSource(bmp);
             // The flags record the filter so that saving reapplies it to the full-resolution
             // cropped bitmap; the filtered display image itself is never saved.

@@ -22,12 +22,12 @@ namespace DRAVOLIX.WPF.WPFTools
         {
             CropMargin c = margin;
 
-            double marginWidth = (int)(c.Left * image.Width / 100d);
+            double leftMargin = (int)(c.Left * image.Width / 100d);
             double rightMargin = (int)(c.Right * image.Width / 100d);
             double topMargin = (int)(c.Top * image.Height / 100d);
             double bottomMargin = (int)(c.Bottom * image.Height / 100d);
 
-            double x = marginWidth;
+            double x = leftMargin;
             double width = image.Width - rightMargin - x;
             double y = topMargin;
             double height = image.Height - bottomMargin - y;
@@ -100,7 +100,7 @@ namespace DRAVOLIX.WPF.WPFTools
         /// <summary>
         /// Lists the whole exception chain, outermost first, one block per inner exception.
         /// </summary>
-        public static string GetNestedExepction(Exception original)
+        public static string GetNestedException(Exception original)
         {
             StringBuilder builder = new StringBuilder();
             for (Exception e = original; e != null; e = e.InnerException)
