@@ -18,15 +18,13 @@ namespace DRAVOLIX.ImageHandling
 		public static Bitmap Grayscale(this Bitmap bitmap)
 		{
 			var filter = new AForge.Imaging.Filters.Grayscale(0.2125, 0.7154, 0.0721);
-			Bitmap newImage = filter.Apply(bitmap);
-			return newImage;
+			return filter.Apply(bitmap);
 		}
 
 		public static Bitmap AutoLevel(this Bitmap bitmap)
 		{
 			var filter = new AForge.Imaging.Filters.ContrastStretch();
-			Bitmap newImage = filter.Apply(bitmap);
-			return newImage;
+			return filter.Apply(bitmap);
 		}
 		
 		/// <summary>

@@ -157,14 +157,11 @@ namespace DRAVOLIX.WPF
                 System.Windows.Shapes.Rectangle senderRect = sender as System.Windows.Shapes.Rectangle;
                 if (senderRect != null)
                 {
-                    double width = 0;
-                    double height = 0;
-
                     // The position is relative to the window, so the pointer coordinate becomes
                     // the new size. Adding 5, the edge thickness, keeps the edge under the
                     // pointer: X 795 gives a width of 800.
-                    width = e.GetPosition(window).X;
-                    height = e.GetPosition(window).Y;
+                    double width = e.GetPosition(window).X;
+                    double height = e.GetPosition(window).Y;
 
                     senderRect.CaptureMouse();
 

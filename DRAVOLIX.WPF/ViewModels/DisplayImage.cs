@@ -15,7 +15,7 @@ namespace DRAVOLIX.WPF.ViewModels
     {
         private ImageSource _image;
         private ImageSource _previewImage;
-        private DRAVOLIX.Formats.Base.IFormatManager _manager = null;
+        private IFormatManager _manager = null;
         private string _fileName;
         private bool _unsaved = false;
         private CropMargin _selectionMargin;
@@ -69,7 +69,7 @@ namespace DRAVOLIX.WPF.ViewModels
             }
         }
 
-        public DRAVOLIX.Formats.Base.IFormatManager Manager
+        public IFormatManager Manager
         {
             get
             {
@@ -165,14 +165,14 @@ namespace DRAVOLIX.WPF.ViewModels
         public bool FilterAutoBalance { get; set; }
 
         /// <summary>
-        /// Manager must be non-null and implement IDisposable, or the cast fails.
+        /// Manager must be non-null.
         /// </summary>
         public void Dispose()
         {
             Image = null;
             BackupImage = null;
             BackupPreviewImage = null;
-            ((IDisposable)Manager).Dispose();
+            Manager.Dispose();
         }
     }
 }

@@ -331,9 +331,7 @@ namespace DRAVOLIX.WPF.ViewModels
             AddCurrentFileNumber = 0;
             AddShowProgress = true;
 
-            var t = new System.Threading.Tasks.TaskFactory();
-
-            t.StartNew(() =>
+            new System.Threading.Tasks.TaskFactory().StartNew(() =>
             {
                 var newList = new List<DisplayImage>();
                 try
@@ -441,8 +439,7 @@ namespace DRAVOLIX.WPF.ViewModels
             CropShowProgress = true;
 
             int failed = 0;
-            var t = new System.Threading.Tasks.TaskFactory();
-            t.StartNew(() =>
+            new System.Threading.Tasks.TaskFactory().StartNew(() =>
             {
                 // Each image is cropped from the full bitmap returned by its manager, not from the
                 // on-screen image, so the preview crop and filters shown in the view are not

@@ -33,9 +33,6 @@ namespace DRAVOLIX.WPF.Views
         /// </summary>
         private void SetMargin()
         {
-            double widthCorrect = image.Source.Width / image.ActualWidth;
-            double heightCorrect = image.Source.Height / image.ActualHeight;
-
             // Each edge is truncated to whole display pixels before it is turned into a
             // percentage, so the stored margin can be a fraction of a pixel smaller than the drawn
             // box.
@@ -91,13 +88,10 @@ namespace DRAVOLIX.WPF.Views
             int top = (int)((margin.Top * image.ActualHeight) / 100);
             int bottom = (int)((margin.Bottom * image.ActualHeight) / 100);
 
-            double widthCorrect = 1;
-            double heightCorrect = 1;
-
-            double x = left / widthCorrect;
-            double width = image.ActualWidth - right / widthCorrect - x;
-            double y = top / heightCorrect;
-            double height = image.ActualHeight - bottom / heightCorrect - y;
+            double x = left;
+            double width = image.ActualWidth - right - x;
+            double y = top;
+            double height = image.ActualHeight - bottom - y;
 
             // Margins that together reach or pass the full width or height leave no area to draw,
             // so the selection is dropped.
@@ -113,7 +107,7 @@ namespace DRAVOLIX.WPF.Views
             selectionBox.Height = height;
             selectionBox.Visibility = Visibility.Visible;
             // The readout is in displayed units, not source pixels.
-            croppedSizeString.Text = string.Format("{0:N0} x {1:N0}", width * widthCorrect, height * heightCorrect);
+            croppedSizeString.Text = string.Format("{0:N0} x {1:N0}", width, height);
         }
 
         private void ClearSelection()
@@ -177,7 +171,6 @@ namespace DRAVOLIX.WPF.Views
                 }
 
                 selected = true;
-                Point pos = e.GetPosition(image);
 
                 SetMargin();
             }

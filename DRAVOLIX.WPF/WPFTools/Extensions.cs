@@ -15,8 +15,7 @@ namespace DRAVOLIX.WPF.WPFTools
         public static IWin32Window GetIWin32Window(this DependencyObject depObject)
         {
             var source = PresentationSource.FromDependencyObject(depObject) as HwndSource; 
-            IWin32Window win = new OldWindow(source.Handle); 
-            return win; 
+            return new OldWindow(source.Handle);
         }
 
         /// <summary>

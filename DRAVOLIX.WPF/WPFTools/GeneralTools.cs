@@ -20,12 +20,10 @@ namespace DRAVOLIX.WPF.WPFTools
         /// </summary>
         public static Rectangle ConvertMargintoRectangle(CropMargin margin, System.Drawing.Size image)
         {
-            CropMargin c = margin;
-
-            double leftMargin = (int)(c.Left * image.Width / 100d);
-            double rightMargin = (int)(c.Right * image.Width / 100d);
-            double topMargin = (int)(c.Top * image.Height / 100d);
-            double bottomMargin = (int)(c.Bottom * image.Height / 100d);
+            double leftMargin = (int)(margin.Left * image.Width / 100d);
+            double rightMargin = (int)(margin.Right * image.Width / 100d);
+            double topMargin = (int)(margin.Top * image.Height / 100d);
+            double bottomMargin = (int)(margin.Bottom * image.Height / 100d);
 
             double x = leftMargin;
             double width = image.Width - rightMargin - x;
@@ -61,8 +59,6 @@ namespace DRAVOLIX.WPF.WPFTools
             // given, the same form Path.Combine builds below. Throws if the folder does not exist.
             HashSet<string> cache = new HashSet<string>(Directory.GetFiles(folder), StringComparer.OrdinalIgnoreCase);
 
-            string result;
-
             for (int i = 0; i < maxAttempts; i++)
             {
                 string fileWithAttempt =
@@ -72,23 +68,7 @@ namespace DRAVOLIX.WPF.WPFTools
 
                 if (!cache.Contains(pathWithAttempt))
                 {
-                    try
-                    {
-                        result = pathWithAttempt;
-                        return result;
-                    }
-                    catch (DirectoryNotFoundException)
-                    {
-                        throw;
-                    }
-                    catch (DriveNotFoundException)
-                    {
-                        throw;
-                    }
-                    catch (IOException)
-                    {
-                        continue;
-                    }
+                    return pathWithAttempt;
                 }
             }
 
